@@ -792,7 +792,7 @@ public sealed partial class EqpCockpitViewModel : ObservableObject, IDisposable
             {
                 foreach (ModuleSummaryViewModel module in station.Modules)
                 {
-                    foreach (ComponentResourceViewModel component in module.Components)
+                    foreach (PartResourceViewModel component in module.Components)
                     {
                         component.RefreshFromVariables(_host.Variables);
                     }

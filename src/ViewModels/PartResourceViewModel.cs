@@ -1,6 +1,7 @@
 using BRAVANIA.Equipment.Parts;
 using BRAVANIA.Equipment.States;
 using BRAVANIA.UI.Foundation.Mvvm;
+using BRAVANIA.Variable.Abstractions;
 
 namespace BRAVANIA.UI.Controls.ViewModels;
 
@@ -30,5 +31,15 @@ public sealed class PartResourceViewModel : ObservableObject
     {
         get => _state;
         set => SetProperty(ref _state, value);
+    }
+
+    /// <summary>
+    /// Only an <see cref="EquipmentState"/> held under the part's Path becomes the new State; a
+    /// missing or differently typed value leaves State as it is.
+    /// </summary>
+    public void RefreshFromVariables(IVariableService variables)
+    {
+        if (variables.TryGetValue(Path, out var value) && value is EquipmentState state)
+            State = state;
     }
 }
