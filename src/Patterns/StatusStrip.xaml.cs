@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Media;
 
 namespace BRAVANIA.UI.Controls.Patterns;
 
@@ -15,7 +16,7 @@ public partial class StatusStrip : UserControl
     /// A strip with no state set shows as Neutral.
     /// </summary>
     public static readonly DependencyProperty StateProperty =
-        DependencyProperty.Register(nameof(State), typeof(FeedbackStateKind), typeof(StatusStrip), new PropertyMetadata(FeedbackStateKind.Neutral));
+        DependencyProperty.Register(nameof(State), typeof(FeedbackStateKind), typeof(StatusStrip), new PropertyMetadata(FeedbackStateKind.Neutral, OnStateChanged));
 
     /// <summary>
     /// Has no default, so the action area stays empty until content is supplied.
@@ -26,6 +27,8 @@ public partial class StatusStrip : UserControl
     public StatusStrip()
     {
         InitializeComponent();
+        // The default Neutral raises no change, so the accent is painted once here.
+        Accent.Background = ResolveAccent(State);
     }
 
     public string Message
@@ -45,4 +48,21 @@ public partial class StatusStrip : UserControl
         get => GetValue(ActionContentProperty);
         set => SetValue(ActionContentProperty, value);
     }
+
+    private static void OnStateChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+    {
+        if (d is StatusStrip strip)
+        {
+            strip.Accent.Background = ResolveAccent((FeedbackStateKind)e.NewValue);
+        }
+    }
+
+    private static Brush ResolveAccent(FeedbackStateKind state) => state switch
+    {
+        FeedbackStateKind.Info => Brushes.SteelBlue,
+        FeedbackStateKind.Success => Brushes.ForestGreen,
+        FeedbackStateKind.Warning => Brushes.Orange,
+        FeedbackStateKind.Error => Brushes.Firebrick,
+        _ => Brushes.Gray,
+    };
 }
