@@ -26,6 +26,7 @@ namespace BRAVANIA.UI.Controls
         private FrameworkElement? _targetRoot;
         private FrameworkElement? _currentTarget;
         private GuideSessionSnapshot? _snapshot;
+        private Rect _renderedTargetRect = Rect.Empty;
 
         public BRAVANIAGuideHost()
         {
@@ -234,6 +235,14 @@ namespace BRAVANIA.UI.Controls
             }
 
             var targetRect = ResolveTargetRect(bringIntoView);
+            // A refresh from a layout pass stops here when the target has not moved. A new mask
+            // geometry invalidates layout and raises LayoutUpdated again, so it would never settle.
+            if (!bringIntoView && targetRect == _renderedTargetRect)
+            {
+                return;
+            }
+
+            _renderedTargetRect = targetRect;
             RenderMask(targetRect);
             PositionTipCard(targetRect);
         }

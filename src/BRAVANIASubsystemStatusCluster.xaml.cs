@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Windows;
@@ -30,6 +31,7 @@ public partial class BRAVANIASubsystemStatusCluster : UserControl
     /// </summary>
     private readonly DispatcherTimer _closeTimer;
     private INotifyCollectionChanged? _observedCollection;
+    private readonly List<INotifyPropertyChanged> _hookedItems = new();
     private Window? _hostWindow;
     /// <summary>
     /// Set only by a click on the root; cleared on unload and when the host window deactivates.
@@ -330,8 +332,13 @@ public partial class BRAVANIASubsystemStatusCluster : UserControl
     private void OnCollectionChanged(object? sender, NotifyCollectionChangedEventArgs e)
     {
         // Replace events carry both lists; removing before adding keeps one subscription for an
-        // item that appears in both. A Reset event carries no OldItems, so items from before a
-        // reset stay hooked.
+        // item that appears in both. A Reset event carries no OldItems, so every hooked item is
+        // released and the collection's current items are hooked again.
+        if (e.Action == NotifyCollectionChangedAction.Reset)
+        {
+            HookItems(_hookedItems.ToArray(), false);
+            HookItems(sender as IEnumerable, true);
+        }
         HookItems(e.OldItems, false);
         HookItems(e.NewItems, true);
         RefreshAggregate();
@@ -346,7 +353,10 @@ public partial class BRAVANIASubsystemStatusCluster : UserControl
             // The handler is always removed before it is added, so hooking the same item twice
             // never doubles the refresh.
             notify.PropertyChanged -= OnItemPropertyChanged;
-            if (subscribe) notify.PropertyChanged += OnItemPropertyChanged;
+            _hookedItems.Remove(notify);
+            if (!subscribe) continue;
+            notify.PropertyChanged += OnItemPropertyChanged;
+            _hookedItems.Add(notify);
         }
     }
 

@@ -868,7 +868,7 @@ public sealed partial class EqpCockpitViewModel : ObservableObject, IDisposable
             }
 
             FlowBatchResult result = await _host.FlowOrchestration.ResetProductionAsync(CancellationToken.None)
-                .ConfigureAwait(false);
+                .ConfigureAwait(true);
             // An unsuccessful batch is turned into an exception, so failures take the same log and
             // toast path. The error text is preferred over the message.
             if (!result.Success)
