@@ -1,14 +1,13 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 
 namespace BRAVANIA.UI.Controls;
 
-public partial class BRAVANIAGasValve : System.Windows.Controls.UserControl
+public partial class BRAVANIAGasValve : UserControl
 {
     /// <summary>
     /// The default false means a valve starts closed: angle 0 with the closed image fully visible.

@@ -89,7 +89,7 @@ public sealed partial class EqpCockpitViewModel : ObservableObject, IDisposable
         }
 
         _host = host;
-        _dispatcher = System.Windows.Application.Current?.Dispatcher;
+        _dispatcher = Application.Current?.Dispatcher;
         Stations = [];
         TopAlarms = [];
         RecipeNames = [];
